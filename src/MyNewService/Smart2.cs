@@ -92,6 +92,7 @@ namespace MyNewService
             // Cleared on every read, so repeated calls replace the entries instead of appending
             // them a second time.
             attr.Clear();
+            devices.Clear();
             ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\WMI", "SELECT * FROM MSStorageDriver_ATAPISmartData");
             foreach (ManagementObject currentObject in searcher.Get())
             {
@@ -100,6 +101,7 @@ namespace MyNewService
                 // share one key and their entries are concatenated.
                 Int32 idind = id.LastIndexOf("_");
                 Int32 idHash = id.Substring(0, idind).GetHashCode();
+                devices[idHash] = id.Substring(0, idind);
 
                 byte[] arrVendorSpecific = (byte[])currentObject.Properties["VendorSpecific"].Value;
                 //get begin of SMART data
