@@ -78,9 +78,9 @@ namespace WDTService.Tests
         [Fact]
         public void OnStartWithKeysAndNoValidCodeLogsAndStops()
         {
-            Registry.LocalMachine.CreateSubKey(Key).SetValue("PrivateKey", new System.Security.Cryptography.RSACryptoServiceProvider().ToXmlString(true));
-            Registry.LocalMachine.CreateSubKey(Key).SetValue("PublicKeyServer", new WDTLManager.EncriptorRSA().SerPublicKey());
-            Registry.LocalMachine.CreateSubKey(Key).SetValue("ActivationCode", "[==============begin activation code===============]\r\nnot a code\r\n[==============end activation code===============]");
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + Key, "PrivateKey", new System.Security.Cryptography.RSACryptoServiceProvider().ToXmlString(true));
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + Key, "PublicKeyServer", new WDTLManager.EncriptorRSA().SerPublicKey());
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + Key, "ActivationCode", "[==============begin activation code===============]\r\nnot a code\r\n[==============end activation code===============]");
 
             Call(new MyNewService.WDTService(), "OnStart", new object[] { new string[0] });
 
