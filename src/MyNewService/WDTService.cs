@@ -213,8 +213,13 @@ namespace MyNewService
         protected override void OnContinue()
         {
             eventLog1.WriteEntry("In OnContinue.");
-            // Resumes the reloads; timer exists only after initWDT has run.
-            timer.Start();
+            // Resumes the reloads and re-arms the chip that OnPause disarmed; timer exists only
+            // after initWDT has run, so before that there is nothing to resume.
+            if (timer != null)
+            {
+                timer.Start();
+                ChipUtils.startWDT();
+            }
         }
 
        
@@ -223,24 +228,25 @@ namespace MyNewService
         {
             eventLog1.WriteEntry("In OnPause.");
             base.OnPause();
-            // The chip stays armed while ticks stop, so a pause longer than the programmed timeout
-            // lets the watchdog expire.
-            timer.Stop();
+            // Ticks stop, so the chip is disarmed as well; otherwise a pause longer than the
+            // programmed timeout would let the watchdog expire. timer is null before initWDT.
+            timer?.Stop();
+            ChipUtils.stopWDT();
         }
 
         
         /// <summary>
-        /// Alternative entry point. It shows the arguments in a message box, then installs or
-        /// uninstalls when run interactively, or otherwise runs the service under the service
-        /// control manager.
+        /// Alternative entry point. Run interactively, it shows the arguments in a message box,
+        /// then installs or uninstalls; otherwise it runs the service under the service control
+        /// manager, where no message box can be shown.
         /// </summary>
         static void Main(string[] args)
         {
             AppDomain.CurrentDomain.UnhandledException += CurrentDomainUnhandledException;
-            MessageBox.Show(String.Join("\n", args));
             //check if running as service or console
             if (Environment.UserInteractive)
             {
+                MessageBox.Show(String.Join("\n", args));
                 //Running in cosole modse
                 //parse command line arg
                 String cmd = String.Concat(args);

@@ -213,13 +213,13 @@ namespace comSIO
         //open factory mode
         public static void openLdn()
         {
-            setByteAtIndex((Int16)indexPort, 0x87);
-            setByteAtIndex((Int16)indexPort, 0x87);
+            Out32((UInt16)indexPort, 0x87);
+            Out32((UInt16)indexPort, 0x87);
         }
         //close factory mode 
         public static void closeLdn()
         {
-            setByteAtIndex((Int16)indexPort, 0xaa);
+            Out32((UInt16)indexPort, 0xaa);
         }
         
 

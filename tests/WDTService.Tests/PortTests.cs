@@ -40,6 +40,20 @@ namespace WDTService.Tests
         }
 
         [Fact]
+        public void ConfigurationModeKeysGoToTheIndexPort()
+        {
+            string log = System.IO.Path.GetTempFileName();
+            Chip.Detect(Chip.F81866A);
+            Environment.SetEnvironmentVariable("INPOUT32_LOG", log);
+            ChipUtils.openLdn();
+            ChipUtils.closeLdn();
+            Environment.SetEnvironmentVariable("INPOUT32_LOG", null);
+
+            Assert.Equal("Out32 4e 87\nOut32 4e 87\nOut32 4e aa\n", System.IO.File.ReadAllText(log));
+            System.IO.File.Delete(log);
+        }
+
+        [Fact]
         public void WdtUtilArmsAndDisarmsKeepingTheOtherBits()
         {
             Chip.Out32(0xa15, 0x44);

@@ -99,10 +99,11 @@ namespace WDTService.Tests
             typeof(MyNewService.WDTService).GetField("timerDealy", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, new System.Timers.Timer(10000));
 
             service.OnDelayTimer(null, null);
+            Assert.Equal(new[] { 0x01, 0x31 }, WatchdogEnable());
             Call(service, "OnPause");
 
             Assert.Matches("(?s)Out32 4e f6\nOut32 4f 21\n.*Out32 4e fa\nOut32 4f 1\n.*Out32 4e f5\nOut32 4f 31\n", File.ReadAllText(Path.Combine(folder, "chip.log")));
-            Assert.Equal(new[] { 0x01, 0x31 }, new[] { Chip.WatchdogRegister(0xfa), Chip.WatchdogRegister(0xf5) });
+            Assert.Equal(new[] { 0x00, 0x00 }, WatchdogEnable());
             ChipUtils.setTimeout(77);
             Thread.Sleep(700);
             Assert.Equal(77, ChipUtils.getTimeout());
@@ -111,6 +112,7 @@ namespace WDTService.Tests
 
             ChipUtils.setTimeout(77);
             Call(service, "OnContinue");
+            Assert.Equal(new[] { 0x01, 0x31 }, WatchdogEnable());
             Thread.Sleep(700);
             Call(service, "OnPause");
             Assert.Equal(12, ChipUtils.getTimeout());
@@ -119,8 +121,21 @@ namespace WDTService.Tests
             {
                 ChipUtils.startWDT();
                 Call(service, stop);
-                Assert.Equal(new[] { 0x00, 0x00 }, new[] { Chip.WatchdogRegister(0xfa), Chip.WatchdogRegister(0xf5) });
+                Assert.Equal(new[] { 0x00, 0x00 }, WatchdogEnable());
             }
+        }
+
+        [Fact]
+        public void AlternativeMainOutsideAUserSessionRunsTheService()
+        {
+            typeof(MyNewService.WDTService).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new[] { "--install" } });
+
+            Assert.Contains("In init", EventLog());
+        }
+
+        private static int[] WatchdogEnable()
+        {
+            return new[] { Chip.WatchdogRegister(0xfa), Chip.WatchdogRegister(0xf5) };
         }
     }
 }
