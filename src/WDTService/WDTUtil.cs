@@ -40,15 +40,14 @@ namespace WDTService
 
         /// <summary>
         /// Reads each of the three registers once and formats it as two lowercase hex digits plus
-        /// eight binary digits; for example, a byte 0x0A becomes "0x0a 00001010b". The literal
-        /// addresses are the same ports as the named constants.
+        /// eight binary digits; for example, a byte 0x0A becomes "0x0a 00001010b".
         /// </summary>
         public static string readAllPorts()
         {
             string res = "";
-            byte register = (byte)Inp32(0xa15);
-            byte countValue = (byte)Inp32(0xa16);
-            byte register0 = (byte)Inp32(0xa1a);
+            byte register = (byte)Inp32(countControllPort);
+            byte countValue = (byte)Inp32(counterValuePort);
+            byte register0 = (byte)Inp32(countOutEnablePort);
             res += " Read from 0xA15: 0x" + Convert.ToString(register, 16).PadLeft(2, '0') + " " + Convert.ToString(register, 2).PadLeft(8, '0') + "b";
             res += " Read from 0xA16: 0x" + Convert.ToString(countValue, 16).PadLeft(2, '0') + " " + Convert.ToString(countValue, 2).PadLeft(8, '0') + "b";
             res += " Read from 0xA1A: 0x" + Convert.ToString(register0, 16).PadLeft(2, '0') + " " + Convert.ToString(register0, 2).PadLeft(8, '0') + "b";
@@ -60,7 +59,7 @@ namespace WDTService
         private static void secCounter()
         {
             Console.WriteLine(" Counter swithed in second mode");
-            byte register = (byte)Inp32(0xa15);
+            byte register = (byte)Inp32(countControllPort);
             //reset Bit B3
             register = (byte)(register & countInSecound);
             // Writes the whole modified byte back; for example, with 0x2C read, AND 0xF7 gives
@@ -70,7 +69,7 @@ namespace WDTService
         private static void minCounter()
         {
             Console.WriteLine(" Counter swithed in minut mode");
-            byte register = (byte)Inp32(0xa15);
+            byte register = (byte)Inp32(countControllPort);
             //set Bit B3
             register = (byte)(register | countInMinutes);
             Out32(countControllPort, register);
@@ -101,14 +100,14 @@ namespace WDTService
         {
             Console.WriteLine("Counter started");
 
-            byte register = (byte)Inp32(0xa15);
+            byte register = (byte)Inp32(countControllPort);
             register = (byte)(register | countEnable); //for 0xa15 count enable bit B5
             Out32(countControllPort, register);
         }
         public static void stopCounter()
         {
             Console.WriteLine("Counter stoped");
-            byte register = (byte)Inp32(0xa15);
+            byte register = (byte)Inp32(countControllPort);
             //reset Bit B5  set to default mode
             register = (byte)(register & countDisable);  //for 0xa15 count disable bit B5
             Out32(countControllPort, register);
