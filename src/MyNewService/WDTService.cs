@@ -146,7 +146,7 @@ namespace MyNewService
             }
 
             //Check logical device.
-            if (wdtStatus != (int)0)
+            if (wdtStatus != 0)
             {
                 eventLog1.WriteEntry("Chip Detection error! code: " + wdtStatus.ToString(), EventLogEntryType.Warning, eventId++);
                 Stop();

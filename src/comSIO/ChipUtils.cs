@@ -50,7 +50,7 @@ namespace comSIO
             
             indexPort = detectIndexPort();
             // For example, index 0x4E gives data 0x4F, and 0x2E gives 0x2F.
-            dataPort = (byte)(indexPort+1);
+            dataPort = indexPort + 1;
 
             // When no port answers, detection ends with code 1 before any register is read.
             if (indexPort == 0)
