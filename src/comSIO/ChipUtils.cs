@@ -21,7 +21,7 @@ namespace comSIO
         private static int indexPort = 0;
         private static int dataPort = 0;
 
-        private static int ldnPort = 0x07;
+        private static int ldnRegister = 0x07;
         private static int wdtLdnNumber = 0x07;
         
         private static byte[] comandStartWDT;
@@ -136,7 +136,7 @@ namespace comSIO
                     comandStartWDT = new byte[] { 0xfa, 0x01, 0xf5, 0x31 };
                     commandStopWDT = new byte[] { 0xfa, 0x00, 0xf5, 0x00 };
                     CommandSetWDT = new byte[] { 0xf6, 0x05 };
-                    ldnPort = 0x07;
+                    ldnRegister = 0x07;
                     wdtLdnNumber = 0x07;
                     chipName = "F81866A";
                     vendorName = "Fintek";
@@ -146,7 +146,7 @@ namespace comSIO
                     comandStartWDT = new byte[] { 0x30, 0x01, 0xf0, 0x80, 0xf5, 0x31 };
                     commandStopWDT = new byte[] { 0x30, 0x00, 0xf0, 0x00, 0xf5, 0x51 };
                     CommandSetWDT = new byte[] { 0xf6, 0x05 };
-                    ldnPort = 0x07;
+                    ldnRegister = 0x07;
                     wdtLdnNumber = 0x07;
                     chipName = "F81801";
                     vendorName = "Fintek";
@@ -225,9 +225,9 @@ namespace comSIO
 
         public static void setLDNnumber(int deviceNumber)
         {
-            // ldnPort is the register number that selects the logical device, written through the
-            // same index/data pair.
-            setByteAtIndex((Int16)ldnPort, deviceNumber);
+            // The register that selects the logical device is written through the same index/data
+            // pair.
+            setByteAtIndex((Int16)ldnRegister, deviceNumber);
         }
         //--------------------------
         
